@@ -629,10 +629,6 @@ namespace SkillSouls
             foreach (var kvp in stagedSkillDeltas)
             {
                 var skillType = kvp.Key;
-                // This is set for every entry the loop visits, while levelupLevel changes only for
-                // entries that are applied, so the level-up call below gets the last visited key
-                // and the last applied level.
-                levelupType = skillType;
                 int delta = kvp.Value;
                 if (delta == 0)
                 {
@@ -653,6 +649,7 @@ namespace SkillSouls
                 // Clearing the accumulator starts the new level with no progress toward the next
                 // one.
                 skill.m_accumulator = 0;
+                levelupType = skillType;
                 levelupLevel = target;
                 currentSkillLevels[skillType] = target; // sync display state
             }
