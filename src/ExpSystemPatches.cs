@@ -347,8 +347,8 @@ internal static class ExpSystemPatches
 
         var player = Player.m_localPlayer;
         var nview = __instance != null ? __instance.GetComponent<ZNetView>() : null;
-        // Only the local player, acting on a tombstone this client owns, can reclaim.
-        if (player == null || character != player || nview == null || !nview.IsOwner()) return;
+        // Only the local player can reclaim; ownership of the tombstone is claimed below.
+        if (player == null || character != player || nview == null) return;
 
         var currentKills = 0;
         if (player.m_customData.TryGetValue(SkillSouls.PlayerXPKey, out var currentKillsStr))
@@ -489,6 +489,8 @@ internal static class ExpSystemPatches
             {
                 if (spawn?.m_prefab == null) continue;
                 var level = GetHighestBiomeLevel(spawn.m_biome);
+                // An Unknown mask, such as ocean only, counts as Meadows, the lowest biome.
+                level = level == (int)BiomeLevels.Unknown ? (int)BiomeLevels.Meadows : level;
                 var prefabName = Utils.GetPrefabName(spawn.m_prefab);
 
                 // A prefab listed by several spawners keeps its highest biome index.

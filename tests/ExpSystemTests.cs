@@ -98,10 +98,13 @@ public class ExpSystemTests
         SetSouls(500);
         var tombstone = DieAndWait();
         SetSouls(50);
+        // Another nearby peer holds the tombstone; using it claims it.
+        tombstone.GetComponent<ZNetView>().GetZDO().m_owner = 2;
         tombstone.Interact(LocalPlayer, true);
         Assert.Equal(50, Souls);
         tombstone.Interact(LocalPlayer, false);
         Assert.Equal(550, Souls);
+        Assert.True(tombstone.GetComponent<ZNetView>().IsOwner());
         Assert.Equal(0, TombSouls(tombstone));
         Assert.Equal("0", LocalPlayer.m_customData[SkillSouls.PlayerGraveXPKey]);
     }
