@@ -236,14 +236,14 @@ internal static class ExpSystemPatches
         
         // int.TryParse leaves 0 on a missing or non-numeric value, so a corrupt counter starts
         // again from 0.
-        var currentKills = 0;
-        if (player.m_customData.TryGetValue(SkillSouls.PlayerXPKey, out var currentKillsStr))
-            int.TryParse(currentKillsStr, out currentKills);
+        var currentSouls = 0;
+        if (player.m_customData.TryGetValue(SkillSouls.PlayerXPKey, out var currentSoulsStr))
+            int.TryParse(currentSoulsStr, out currentSouls);
         
         // The floored amount is scaled by the configured multiplier, rounded, and added to the
         // existing total; the sum is stored back as a string.
-        var newKills = Mathf.RoundToInt((int)xp_raw * SkillSouls.GetSoulsGainMultiplier) + currentKills;
-        player.m_customData[SkillSouls.PlayerXPKey] = newKills.ToString();
+        var newSouls = Mathf.RoundToInt((int)xp_raw * SkillSouls.GetSoulsGainMultiplier) + currentSouls;
+        player.m_customData[SkillSouls.PlayerXPKey] = newSouls.ToString();
     }
 
     private static IEnumerator ProcessTombstoneAfterDelay(Player player, Vector3 deathPos, Quaternion deathRot, long tombId, string droppedXP)
@@ -350,13 +350,13 @@ internal static class ExpSystemPatches
         // Only the local player can reclaim; ownership of the tombstone is claimed below.
         if (player == null || character != player || nview == null) return;
 
-        var currentKills = 0;
-        if (player.m_customData.TryGetValue(SkillSouls.PlayerXPKey, out var currentKillsStr))
-            int.TryParse(currentKillsStr, out currentKills);
+        var currentSouls = 0;
+        if (player.m_customData.TryGetValue(SkillSouls.PlayerXPKey, out var currentSoulsStr))
+            int.TryParse(currentSoulsStr, out currentSouls);
 
-        var storedKills = 0;
-        if (player.m_customData.TryGetValue(SkillSouls.PlayerGraveXPKey, out var storedKillsStr))
-            int.TryParse(storedKillsStr, out storedKills);
+        var storedSouls = 0;
+        if (player.m_customData.TryGetValue(SkillSouls.PlayerGraveXPKey, out var storedSoulsStr))
+            int.TryParse(storedSoulsStr, out storedSouls);
 
         long playerGraveId = 0;
         if (player.m_customData.TryGetValue(SkillSouls.PlayerGraveIDKey, out var playerGraveIdStr))
@@ -378,18 +378,18 @@ internal static class ExpSystemPatches
                 if (!nview.IsOwner()) nview.ClaimOwnership();
                 zdo.Set(TombXpHash, 0);
                 player.m_customData[SkillSouls.PlayerGraveXPKey] = "0";
-                player.m_customData[SkillSouls.PlayerXPKey] = (currentKills + zdoXp).ToString();
+                player.m_customData[SkillSouls.PlayerXPKey] = (currentSouls + zdoXp).ToString();
                 return;
             }
         }
 
         // Reached when the ZDO is null, or the ids match but the tombstone holds no souls; the
         // grave amount stored on the player is paid out instead.
-        if (storedKills > 0)
+        if (storedSouls > 0)
         {
-            var newKills = currentKills + storedKills;
+            var newSouls = currentSouls + storedSouls;
             player.m_customData[SkillSouls.PlayerGraveXPKey] = "0";
-            player.m_customData[SkillSouls.PlayerXPKey] = newKills.ToString();
+            player.m_customData[SkillSouls.PlayerXPKey] = newSouls.ToString();
         }
     }
 
