@@ -145,7 +145,7 @@ internal static class ExpSystemPatches
                     CheckItems(set?.m_items);
             }
 
-            CreatureToMaxDamage[Utils.GetPrefabName(go)] = maxDamage;
+            CreatureToMaxDamage[prefabName] = maxDamage;
         }
 
         // Set after the scan, so these values replace whatever the item scan found for these two
@@ -255,11 +255,10 @@ internal static class ExpSystemPatches
 
         var xpValue = int.TryParse(droppedXP, out var xp) ? xp : 0;
 
-        TombStone tombstone = null;
         // Prefers the profile's player id for ownership matching, falling back to the Player's own
         // id.
-        long? localPeerId = Game.instance?.GetPlayerProfile()?.GetPlayerID();
-        tombstone = FindUnprocessedPlayerTombstone(localPeerId ?? player.GetPlayerID());
+        long? profilePlayerId = Game.instance?.GetPlayerProfile()?.GetPlayerID();
+        var tombstone = FindUnprocessedPlayerTombstone(profilePlayerId ?? player.GetPlayerID());
 
         // A tombstone is only created when none is found and there are souls to store; the prefab
         // comes from the player's private m_tombstone field.
@@ -346,7 +345,7 @@ internal static class ExpSystemPatches
         if (hold || __instance == null) return;
 
         var player = Player.m_localPlayer;
-        var nview = __instance != null ? __instance.GetComponent<ZNetView>() : null;
+        var nview = __instance.GetComponent<ZNetView>();
         // Only the local player can reclaim; ownership of the tombstone is claimed below.
         if (player == null || character != player || nview == null) return;
 
@@ -456,9 +455,9 @@ internal static class ExpSystemPatches
 
         for (var i = 0; i < BiomeLevelsBitmasks.Length; i++)
         {
-            var level = BiomeLevelsBitmasks[i];
+            var biome = BiomeLevelsBitmasks[i];
             // Matches when every bit of that biome is set in the mask.
-            if (((int)biomeMask & (int)level) == (int)level)
+            if ((biomeMask & biome) == biome)
             {
                 // Later indices overwrite earlier ones, so the highest match wins, e.g.
                 // Meadows|Plains gives 4.
@@ -475,14 +474,13 @@ internal static class ExpSystemPatches
     {
         if (__instance == null) return;
 
-        SpawnSystem instance = __instance;
         // The table is built once; a missing spawn list returns before the flag is set, so a later
         // SpawnSystem can still build it.
-        if (_creatureToBiomeLevelBuilt || instance?.m_spawnLists == null) return;
+        if (_creatureToBiomeLevelBuilt || __instance.m_spawnLists == null) return;
 
         CreatureToBiomeLevel.Clear();
 
-        foreach (SpawnSystemList spawnSystemList in instance.m_spawnLists)
+        foreach (SpawnSystemList spawnSystemList in __instance.m_spawnLists)
         {
             if (spawnSystemList?.m_spawners == null) continue;
             foreach (SpawnSystem.SpawnData spawn in spawnSystemList.m_spawners)
