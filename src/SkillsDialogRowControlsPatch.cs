@@ -110,7 +110,7 @@ namespace SkillSouls
             // --- FRAME UI ELEMENTS ---
 
             TMP_Text templateText = __instance.GetComponentInChildren<TMP_Text>(true);
-            // 1. Top Left XP Label
+            // Top left XP label
             var frameRect = skillsFrame as RectTransform;
             // EnsureTextLabel gives the label its default stretched layout, so the anchors and
             // size set next must follow it to take effect.
@@ -299,17 +299,17 @@ namespace SkillSouls
             // never recorded.
             float originalHeight = BaseRowHeights.TryGetValue(rid, out float bh) ? bh : rowRect.rect.height;
 
-            var existing = rowTransform.Find(VanillaGroupName);
+            var existing = rowTransform.Find(VanillaGroupName) as RectTransform;
             // Later calls only re-apply the layout, because the original children were already
             // moved in on the first call.
             if (existing != null)
             {
-                (existing as RectTransform).anchorMin = new Vector2(0f, 1f);
-                (existing as RectTransform).anchorMax = new Vector2(1f, 1f);
-                (existing as RectTransform).pivot = new Vector2(0f, 1f);
-                (existing as RectTransform).sizeDelta = new Vector2(0f, originalHeight);
-                (existing as RectTransform).anchoredPosition = new Vector2(0f, -8f);
-                return existing as RectTransform;
+                existing.anchorMin = new Vector2(0f, 1f);
+                existing.anchorMax = new Vector2(1f, 1f);
+                existing.pivot = new Vector2(0f, 1f);
+                existing.sizeDelta = new Vector2(0f, originalHeight);
+                existing.anchoredPosition = new Vector2(0f, -8f);
+                return existing;
             }
 
             // Children are collected first and moved afterwards, since reparenting while looping
@@ -610,10 +610,11 @@ namespace SkillSouls
                 int.TryParse(xpStr, out currentXP);
             }
 
-             // A staged total above the stored balance stops the whole apply with no message, and
-             // nothing is changed.
-             if (totalStagedCost > currentXP) {
-                 return;
+            // A staged total above the stored balance stops the whole apply with no message, and
+            // nothing is changed.
+            if (totalStagedCost > currentXP)
+            {
+                return;
             }
 
             var skills = player.GetSkills()?.GetSkillList();
@@ -670,20 +671,19 @@ namespace SkillSouls
                 stagedSkillDeltas[skillType] = 0;
             }
 
-            var closeBtn = closeButton;
-            if (closeBtn == null && dialog != null)
+            if (closeButton == null && dialog != null)
             {
                 // The close button is looked up under the frame first, then directly under the
                 // dialog.
                 var closeObj = dialog.transform.Find("SkillsFrame/Closebutton") ?? dialog.transform.Find("Closebutton");
                 if (closeObj != null)
                 {
-                    closeBtn = closeObj.GetComponent<Button>();
+                    closeButton = closeObj.GetComponent<Button>();
                 }
             }
             // Clicking the close button closes the dialog, so the next opening runs Setup again
             // with the new levels.
-            closeBtn?.onClick?.Invoke();
+            closeButton?.onClick?.Invoke();
         }
 
         /// <summary>
@@ -860,8 +860,8 @@ namespace SkillSouls
             }
 
             // Update inner text and bar to visualize adjusted level (without overwriting stored skill value).
-            var levelBarText = row.GetComponentsInChildren<TMP_Text>(true);
-            foreach (var t in levelBarText)
+            var rowTexts = row.GetComponentsInChildren<TMP_Text>(true);
+            foreach (var t in rowTexts)
             {
 
                 // Only the first text object named leveltext is changed.
